@@ -1,0 +1,7 @@
+namespace FrostweepGames.Plugins.Visualizer
+{
+    public interface IAudioVisualizer
+    {
+        bool IsDraw { get; set; }
+    }
+}

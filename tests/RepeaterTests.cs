@@ -1,0 +1,65 @@
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+using static FrostweepGames.Plugins.Tests.SceneFixture;
+
+namespace FrostweepGames.Plugins.Tests
+{
+    [Collection("Scene")]
+    public class RepeaterTests
+    {
+        private static List<string> Record()
+        {
+            var events = new List<string>();
+            SpeechRepeater.Instance.StartedListeningEvent += () => events.Add("listening");
+            SpeechRepeater.Instance.StartedTalkingEvent += () => events.Add("talking");
+            SpeechRepeater.Instance.EndedTalkingEvent += () => events.Add("ended");
+            return events;
+        }
+
+        [Fact]
+        public void RepeatsAToneBetweenSilencesUntilStopped()
+        {
+            List<string> events = Record();
+            SpeechRepeater.Instance.StartTalking(Wav((1.5f, 0f), (0.5f, 0.5f), (2.5f, 0f), (0.5f, 0.5f), (2f, 0f)), 44100);
+            Run(4f);
+
+            Assert.Equal(new[] { "listening", "talking", "ended" }, events);
+            // The tone, then the 30 silent frames that end the recording.
+            var played = new float[RepeaterSource.clip.samples];
+            RepeaterSource.clip.GetData(played, 0);
+            Assert.InRange(played.Length, 43000, 45000);
+            Assert.InRange(played.Take(21000).Min(), -0.5f, -0.49f);
+            Assert.Equal(0f, played.Skip(23000).Max());
+
+            // The second tone comes after the stop.
+            SpeechRepeater.Instance.StopTalking();
+            Run(3f);
+            Assert.Equal(3, events.Count);
+        }
+
+        [Fact]
+        public void SoundBelowNoiseLevelStartsNoRecording()
+        {
+            List<string> events = Record();
+            SpeechRepeater.Instance.StartTalking(Wav((1.5f, 0f), (0.5f, 0.004f), (1f, 0f)), 44100);
+            Run(3f);
+
+            Assert.Empty(events);
+            SpeechRepeater.Instance.StopTalking();
+        }
+
+        [Fact]
+        public void RecordingIsCutAfterMaxTimeForCanTalking()
+        {
+            List<string> events = Record();
+            SpeechRepeater.Instance.StartTalking(Wav((1.5f, 0f), (17f, 0.5f)), 44100);
+            Run(18f);
+
+            // maxTimeForCanTalking is 15 s; the tone goes on to 18.5 s.
+            Assert.Equal(new[] { "listening", "talking" }, events);
+            SpeechRepeater.Instance.StopTalking();
+        }
+    }
+}
