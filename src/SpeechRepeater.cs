@@ -134,8 +134,8 @@ namespace FrostweepGames.Plugins
 
             Microphone.GetDeviceCaps(microphone, out minFreq, out maxFreq);
 
-            // Caps of 0 and 0 also send every request to 44100.
-            if (frequency < minFreq || frequency > maxFreq)
+            // Caps of 0 and 0 mean the device takes any rate.
+            if ((minFreq != 0 || maxFreq != 0) && (frequency < minFreq || frequency > maxFreq))
                 frequency = 44100;
 
             // Looping one-second clip: positions wrap to 0 after frequency samples, e.g. 44100, so
@@ -195,7 +195,7 @@ namespace FrostweepGames.Plugins
                 }
             }
 
-            result = LoopCheckingSpeech(_positionOfSamplesToPlay, _positionOfLastSample);
+            result = LoopCheckingSpeech(_positionOfSamplesToPlay > _positionOfLastSample ? 0 : _positionOfSamplesToPlay, _positionOfLastSample);
 
             return result;
         }

@@ -1,3 +1,4 @@
+using FrostweepGames.Plugins.Equalizer;
 using UnityEngine;
 using Xunit;
 using static FrostweepGames.Plugins.Tests.SceneFixture;
@@ -35,5 +36,14 @@ namespace FrostweepGames.Plugins.Tests
             Assert.False(listener.GetComponent<AudioChorusFilter>().enabled);
         }
 
+        [Fact]
+        public void SwitchingOffPlaysAtNormalPitch()
+        {
+            _scene.Dropdown.value = 1;
+            AudioEqualizer.Instance.IsActive = false;
+
+            Assert.Equal(1f, RepeaterSource.pitch);
+            _scene.Dropdown.value = 0;
+        }
     }
 }

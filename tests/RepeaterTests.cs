@@ -40,6 +40,28 @@ namespace FrostweepGames.Plugins.Tests
         }
 
         [Fact]
+        public void RecordsAndPlaysBackAtTheRateAsked()
+        {
+            SpeechRepeater.Instance.StartTalking(Wav((1.5f, 0f), (0.5f, 0.5f), (1.5f, 0f)), 16000);
+            Run(3f);
+
+            Assert.Equal(16000, RepeaterSource.clip.frequency);
+            Assert.InRange(RepeaterSource.clip.samples, 15500, 16500);
+            SpeechRepeater.Instance.StopTalking();
+        }
+
+        [Fact]
+        public void RepeatsAPhraseThatStartsAsTheBufferWraps()
+        {
+            List<string> events = Record();
+            SpeechRepeater.Instance.StartTalking(Wav((1.5f, 0f), (0.5f, 0.5f), (3f, 0f), (0.5f, 0.5f), (3f, 0f)), 44100);
+            Run(8f);
+
+            Assert.Equal(2, events.Count(e => e == "talking"));
+            SpeechRepeater.Instance.StopTalking();
+        }
+
+        [Fact]
         public void SoundBelowNoiseLevelStartsNoRecording()
         {
             List<string> events = Record();

@@ -163,7 +163,7 @@ namespace FrostweepGames.Plugins.Equalizer
                     _reverbFilter.enabled = false;
                     _chorusFilter.enabled = false;
 
-                    _audioSource.pitch = 2f;
+                    _audioSource.pitch = 1f;
                     break;
             }
         }
