@@ -182,11 +182,6 @@ namespace UnityEngine
 
         public GameObject gameObject { get; internal set; }
 
-        public Transform transform
-        {
-            get { return gameObject.transform; }
-        }
-
         public T GetComponent<T>()
         {
             return gameObject.GetComponent<T>();
