@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: time, maths, logging, colours and attributes that the plugin uses.
+// Stand-in for the Unity engine: time, maths, logging and colours, as far as the plugin uses them.
 // It is not Unity; see the README.
 using System;
 
