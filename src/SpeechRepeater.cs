@@ -165,6 +165,12 @@ namespace FrostweepGames.Plugins
             _audioSource.Stop();
             _isStarted = false;
             Microphone.End(_currentMicrophoneName);
+
+            if (_audioSource.clip != null)
+            {
+                Destroy(_audioSource.clip);
+            }
+
             _audioSource.clip = null;
         }
 
@@ -238,7 +244,7 @@ namespace FrostweepGames.Plugins
             {
                 int checkResult = CheckingSpeech();
 
-                if (!_isRecord)
+                if (!_isRecord && checkResult >= 0)
                 {
                     if (checkResult >= 0)
                     {

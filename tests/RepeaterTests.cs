@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
@@ -58,6 +59,20 @@ namespace FrostweepGames.Plugins.Tests
             Run(8f);
 
             Assert.Equal(2, events.Count(e => e == "talking"));
+            SpeechRepeater.Instance.StopTalking();
+        }
+
+        [Fact]
+        public void KeepsTheStartOfAPhraseAfterIdleWraps()
+        {
+            // The first recording ends at buffer position 22050; the second tone starts 551 samples
+            // before the write head, while listening, passes that position again.
+            SpeechRepeater.Instance.StartTalking(Wav((1.5f, 0f), (0.5f, 0.5f), (3.4875f, 0f), (0.5f, 0.5f), (1f, 0f)), 44100);
+            Run(7f);
+
+            var played = new float[RepeaterSource.clip.samples];
+            RepeaterSource.clip.GetData(played, 0);
+            Assert.InRange(Array.FindLastIndex(played, s => Mathf.Abs(s) > 0.01f), 22000, 22050);
             SpeechRepeater.Instance.StopTalking();
         }
 
