@@ -78,12 +78,12 @@ namespace FrostweepGames.Plugins.Visualizer
             {
                 // Both passes paint the same columns; the right pass runs second and sees the left
                 // pass's colors.
-                VusualizeLeftChannel();
-                VusualizeRightChannel();
+                VisualizeLeftChannel();
+                VisualizeRightChannel();
             }
         }
 
-        private void VusualizeLeftChannel()
+        private void VisualizeLeftChannel()
         {
             int visualizationColumnsIndex = 0;
             float visualizationChannelValue = float.PositiveInfinity;
@@ -140,7 +140,7 @@ namespace FrostweepGames.Plugins.Visualizer
             }
         }
 
-        private void VusualizeRightChannel()
+        private void VisualizeRightChannel()
         {
             int visualizationColumnsIndex = 0;
             float visualizationChannelValue = float.PositiveInfinity;
