@@ -212,26 +212,22 @@ namespace FrostweepGames.Plugins
         /// </summary>
         private int LoopCheckingSpeech(int point, int maxPoint)
         {
-            int loopWithoutSpeech = 0;
-
-            float absValue;
+            int loudSamplesInRow = 0;
 
             for (int i = point; i < maxPoint; i++)
             {
-                absValue = Mathf.Abs(_checkingSamples[i]);
-
-                if (absValue >= noiseLevel)
+                if (Mathf.Abs(_checkingSamples[i]) >= noiseLevel)
                 {
-                    loopWithoutSpeech++;
+                    loudSamplesInRow++;
 
-                    if (loopWithoutSpeech > 5)
+                    if (loudSamplesInRow > 5)
                     {
                         return i;
                     }
                 }
                 else
                 {
-                    loopWithoutSpeech = 0;
+                    loudSamplesInRow = 0;
                 }
             }
 
