@@ -68,13 +68,13 @@ namespace FrostweepGames.Plugins.Examples
 
         }
 
-        private void VoiceTypeDropdownOnValueChangedHandler(int param)
+        private void VoiceTypeDropdownOnValueChangedHandler(int index)
         {
             // Enabled first so the default branch can switch it off last; index 0 and any unknown
             // index mean no effect.
             _equalizer.IsActive = true;
 
-            switch (param)
+            switch (index)
             {
                 case 1:
                 {
